@@ -666,6 +666,7 @@ namespace TortaVel
                 __instance.ropes = extensions.transform.Find("siderope").gameObject;
                 __instance.bag = extensions.transform.Find("storage").gameObject;
                 __instance.tent = extensions.transform.Find("maintent").gameObject;
+                __instance.armor = extensions.transform.Find("carapacehull").gameObject;
                 __instance.nameplate = extensions.transform.Find("shipplate").gameObject;
                 __instance.nameplate.SetActive(true);
                 shipProcessor.setupNamePlate(__instance.nameplate, ship);
@@ -721,6 +722,7 @@ namespace TortaVel
                 {
                     __instance.oars = extensions.transform.Find("Oars").gameObject;
                 }
+                __instance.armor = extensions.transform.Find("carapacehull").gameObject;
                 __instance.nameplate = extensions.transform.Find("shipplate").gameObject;
                 __instance.nameplate.SetActive(true);
                 shipProcessor.setupNamePlate(__instance.nameplate, __instance.gameObject.GetComponent<Ship>());
@@ -772,6 +774,7 @@ namespace TortaVel
                 {
                     __instance.tent = extensions.transform.Find("tentfull").gameObject;
                 }
+                __instance.armor = extensions.transform.Find("carapacehull").gameObject;
             }
         }
         public static void editPieceShader(GameObject piece, GameObject original, bool isSpecific = false)

@@ -632,7 +632,7 @@ namespace TortaVel
                     break;
                 case ShipExtension.ShipType.Holk:
                     this.setHolkAnchor();
-                    break;
+                    return true;
             }
             return false;
         }
@@ -651,6 +651,7 @@ namespace TortaVel
         {
             this.armor.SetActive(true);
             resistancePierce();
+            this.calculateHealth();
         }
 
         private void setRamp()
@@ -758,6 +759,7 @@ namespace TortaVel
             tentHealth = 200;
             tent.SetActive(true);
             this.addComfort();
+            this.calculateHealth();
             return true;
         }
 
@@ -775,6 +777,7 @@ namespace TortaVel
             tenHolder2.SetActive(true);
             roof.SetActive(true);
             this.addComfort();
+            this.calculateHealth();
             return true;
         }
 
