@@ -445,6 +445,10 @@ namespace TortaVel
             shipProcessor.texturesDrakkar = texturesDrakkar;
             shipProcessor.list = shipExtensionFactory.list;
             harmony.PatchAll();
+            // PatchAll takes only classes marked [HarmonyPatch]: the ship patches of this class are registered here
+            harmony.Patch(AccessTools.Method(typeof(Ship), "OnTriggerEnter"), postfix: new HarmonyMethod(typeof(Launch), nameof(Ship_EnterExit)));
+            harmony.Patch(AccessTools.Method(typeof(Ship), "OnTriggerExit"), postfix: new HarmonyMethod(typeof(Launch), nameof(Ship_EnterExit)));
+            harmony.Patch(AccessTools.Method(typeof(Ship), "UpdateOwner"), postfix: new HarmonyMethod(typeof(Launch), nameof(Ship_UpdateOwner)));
         }
 
         private void OnDestroy()
