@@ -8,8 +8,7 @@ using static TortaVel.Tests.World;
 namespace TortaVel.Tests
 {
     // One test a job of the mod, through the plug-in and world as the game joins them.
-    [Collection("world")]
-    public class JobTests
+    public class JobTests : WorldTest
     {
         [Fact]
         public void Start_loads_the_bundle_replaces_shaders_and_patches_the_game()

@@ -24,6 +24,16 @@ namespace TortaVel.Tests
     {
     }
 
+    // Each test starts with an empty inventory
+    [Collection("world")]
+    public abstract class WorldTest
+    {
+        protected WorldTest()
+        {
+            Player.m_localPlayer.GetInventory().GetAllItems().Clear();
+        }
+    }
+
     public static class World
     {
         public static Player Me => Player.m_localPlayer;
@@ -48,6 +58,11 @@ namespace TortaVel.Tests
         }
 
         public static float Health(GameObject ship) => ship.GetComponent<WearNTear>().m_health;
+
+        public static T Part<T>(GameObject ship, string field) where T : class
+        {
+            return typeof(ShipExtensionManager).GetField(field).GetValue(ship.GetComponent<ShipExtensionManager>()) as T;
+        }
 
         public static GameObject Land(float x, Heightmap.Biome biome)
         {
