@@ -174,13 +174,6 @@ namespace TortaVel.Tests
             Me.AttachStop();
         }
 
-        public static Player Sailor()
-        {
-            GameObject go = new GameObject("Sailor");
-            go.AddComponent<Collider>();
-            return go.AddComponent<Player>();
-        }
-
         [Fact]
         public void Bait_in_the_fishnet_trap_turns_into_fish_in_its_basket()
         {

@@ -22,7 +22,7 @@ namespace TortaVel.Tests
         public void Without_oars_only_boarding_and_leaving_set_the_force()
         {
             GameObject karve = Place("Karve", 2100f);
-            Player[] crew = { Me, JobTests.Sailor(), JobTests.Sailor() };
+            Player[] crew = { Me, Sailor(), Sailor() };
             foreach (Player sailor in crew)
             {
                 karve.SendMessage("OnTriggerEnter", sailor.GetComponent<Collider>());

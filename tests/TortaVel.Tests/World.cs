@@ -64,6 +64,13 @@ namespace TortaVel.Tests
             return typeof(ShipExtensionManager).GetField(field).GetValue(ship.GetComponent<ShipExtensionManager>()) as T;
         }
 
+        public static Player Sailor()
+        {
+            GameObject go = new GameObject("Sailor");
+            go.AddComponent<Collider>();
+            return go.AddComponent<Player>();
+        }
+
         public static GameObject Land(float x, Heightmap.Biome biome)
         {
             GameObject land = new GameObject("Heightmap");
