@@ -89,6 +89,8 @@ public class ZNetView : MonoBehaviour
 
     public bool IsOwner() => m_zdo != null;
 
+    public void ResetZDO() => m_zdo = null;
+
     public void Register(string name, Action<long> f) => m_functions[name] = f;
 
     public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
@@ -149,7 +151,16 @@ public class ZNetScene : MonoBehaviour
 
     public GameObject GetPrefab(int hash) => m_namedPrefabs.TryGetValue(hash, out GameObject prefab) ? prefab : null;
 
-    public void Destroy(GameObject go) => UnityEngine.Object.Destroy(go);
+    // As in the game: the object lets go of its ZDO first, then it is destroyed.
+    public void Destroy(GameObject go)
+    {
+        ZNetView view = go.GetComponent<ZNetView>();
+        if ((bool)view)
+        {
+            view.ResetZDO();
+        }
+        UnityEngine.Object.Destroy(go);
+    }
 }
 
 public static class ZLog

@@ -82,18 +82,22 @@ namespace TortaVel.Tests
         }
 
         [Fact]
-        public void A_removed_ship_returns_only_the_schematics_spent_on_it()
+        public void A_removed_ship_returns_only_the_schematics_spent_on_it_and_an_unloaded_one_none()
         {
             GameObject yard = Place("ShipyardStation", 2000f);
             GameObject holk = Place("Holk", 2006f);
             GameObject plain = Place("Holk", 2040f);
+            GameObject unloaded = Place("Holk", 2086f);
             Upgrade(yard, "SchematicHolkAnchor");
+            Upgrade(Place("ShipyardStation", 2080f), "SchematicHolkAnchor");
 
             holk.GetComponent<WearNTear>().Remove();
             plain.GetComponent<WearNTear>().Remove();
+            ZNetScene.instance.Destroy(unloaded);
 
             Assert.Equal(1, Dropped("SchematicHolkAnchor", 2006f));
             Assert.Equal(0, Dropped("SchematicHolkAnchor", 2040f));
+            Assert.Equal(0, Dropped("SchematicHolkAnchor", 2086f));
         }
     }
 }

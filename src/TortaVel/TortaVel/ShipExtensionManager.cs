@@ -117,6 +117,7 @@ namespace TortaVel
             }
             m_wearNtear = GetComponent<WearNTear>();
             m_wearNtear.m_onDamaged += OnDamaged;
+            m_wearNtear.m_onDestroyed += checkForDropReturn;
             m_piece = GetComponent<Piece>();
             m_ship = GetComponent<Ship>();
             baseHealth = m_wearNtear.m_health;
