@@ -90,19 +90,15 @@ public class Player : Humanoid
 {
     public static Player m_localPlayer;
     private long m_playerID;
-    private string m_playerName = "";
     private bool m_attached;
     private string m_attachAnimation = "";
 
     public void SetPlayerID(long playerID, string name)
     {
         m_playerID = playerID;
-        m_playerName = name;
     }
 
     public long GetPlayerID() => m_playerID;
-
-    public string GetPlayerName() => m_playerName;
 
     public bool IsAttached() => m_attached;
 
@@ -130,7 +126,6 @@ public class MessageHud : MonoBehaviour
 
     public static MessageHud instance;
     public Text m_messageCenterText;
-    public List<string> m_messages = new List<string>();
 
     private void Awake()
     {
@@ -145,22 +140,15 @@ public class MessageHud : MonoBehaviour
         {
             m_messageCenterText.text = text;
         }
-        m_messages.Add(text);
     }
 }
 
+// No language files here: the $keys show as they are.
 public class Localization
 {
     public static readonly Localization instance = new Localization();
-    private readonly Dictionary<string, string> m_translations = new Dictionary<string, string>();
 
-    public void AddWord(string key, string value) => m_translations[key] = value;
-
-    public string Localize(string text)
-    {
-        return string.Join(" ", text.Split(' ').Select(word =>
-            word.StartsWith("$") && m_translations.TryGetValue(word.Substring(1), out string value) ? value : word));
-    }
+    public string Localize(string text) => text;
 }
 
 public class TextInput : MonoBehaviour
