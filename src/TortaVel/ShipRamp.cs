@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace TortaVel
 {
-    // The Holk's ramp: opens and closes like a door, its state kept in the ship's ZDO
+    // The Holk's ramp: opens and closes like a door, its state kept in the ship's ZDO and shown on every client
     public class ShipRamp : MonoBehaviour, Hoverable, Interactable
     {
         public ZNetView m_nview;
@@ -10,6 +10,7 @@ namespace TortaVel
         public GameObject m_openEnable;
         public EffectList m_openEffects = new EffectList();
         public EffectList m_closeEffects = new EffectList();
+        private bool m_open;
 
         private void Awake()
         {
@@ -17,6 +18,7 @@ namespace TortaVel
                 return;
             m_nview.Register("RPC_UseRamp", new System.Action<long>(RPC_UseRamp));
             SetOpen(IsOpen());
+            InvokeRepeating("UpdateState", 0f, 0.2f);
         }
 
         public bool IsOpen() => m_nview.IsValid() && m_nview.GetZDO().GetBool("rampOpen");
@@ -56,8 +58,19 @@ namespace TortaVel
             SetOpen(open);
         }
 
+        // A client that doesn't own the ship follows the state that reaches it in the ZDO
+        private void UpdateState()
+        {
+            bool open = IsOpen();
+            if (open == m_open)
+                return;
+            (open ? m_openEffects : m_closeEffects).Create(transform.position, transform.rotation);
+            SetOpen(open);
+        }
+
         private void SetOpen(bool open)
         {
+            m_open = open;
             if ((bool)m_openEnable)
             {
                 m_openEnable.SetActive(open);

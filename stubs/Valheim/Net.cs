@@ -1,5 +1,6 @@
 // Stand-in for Valheim's networking on one peer: ZDO, ZDOVars, ZNetView, ZNet, ZNetScene, ZLog and the
-// stable string hash. The one peer owns every ZDO, and an RPC reaches its handler at once.
+// stable string hash. The one peer owns every ZDO but one that a test gives to another peer (SetOwner), as a
+// second client sees it; an RPC reaches the handler here at once.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,6 +27,10 @@ public class ZDO
     private readonly Dictionary<int, int> m_ints = new Dictionary<int, int>();
     private readonly Dictionary<int, long> m_longs = new Dictionary<int, long>();
     private readonly Dictionary<int, string> m_strings = new Dictionary<int, string>();
+    private long m_owner = ZNet.GetUID();
+
+    public void SetOwner(long uid) => m_owner = uid;
+    public bool IsOwner() => m_owner == ZNet.GetUID();
 
     public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
     public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
@@ -84,7 +89,7 @@ public class ZNetView : MonoBehaviour
 
     public ZDO GetZDO() => m_zdo;
 
-    public bool IsOwner() => m_zdo != null;
+    public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
 
     public void ResetZDO() => m_zdo = null;
 

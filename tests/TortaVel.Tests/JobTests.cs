@@ -215,6 +215,12 @@ namespace TortaVel.Tests
             Assert.True(ramp.Interact(Me, false, false));
             Assert.True(manager.ramp.transform.Find("open").gameObject.activeSelf);
             Assert.True(holk.GetComponent<ZNetView>().GetZDO().GetBool("rampOpen"));
+            // Another client owns the ship and closes the ramp: this one follows the ZDO
+            ZDO zdo = holk.GetComponent<ZNetView>().GetZDO();
+            zdo.SetOwner(ZNet.GetUID() + 1);
+            zdo.Set("rampOpen", false);
+            Time.Play(1f);
+            Assert.False(manager.ramp.transform.Find("open").gameObject.activeSelf);
 
             GameObject drakkar = Place("VikingShip", 950f);
             Show(drakkar.GetComponent<ShipExtensionManager>(), "setVikingRam");
