@@ -279,7 +279,7 @@ public class FishnetTrap : MonoBehaviour
         }
 
         float num2 = 1f;
-        while (f >= 1.0)
+        while (f >= 1.0 && m_container.m_inventory.HaveEmptySlot())
         {
             --f;
             var queuedOre = GetQueuedOre();
@@ -347,6 +347,7 @@ public class FishnetTrap : MonoBehaviour
         if (fish == null)
         {
             Debug.LogWarning("Something went wrong no fish found!");
+            return;
         }
         ItemDrop.ItemData clone = fish.m_itemData.Clone();
         clone.m_stack = stack;

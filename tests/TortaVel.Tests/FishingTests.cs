@@ -13,6 +13,15 @@ namespace TortaVel.Tests
 
         private static Inventory Basket(GameObject trap) => trap.transform.Find("piece_chest").GetComponent<Container>().GetInventory();
 
+        // A Drakkar on the given land with its fishnet shown, as the manager shows it
+        private static ShipFishnet Net(float x, Heightmap.Biome biome = Heightmap.Biome.Ocean)
+        {
+            Land(x, biome);
+            GameObject drakkar = Place("VikingShip", x);
+            Part<GameObject>(drakkar, "fishnet").SetActive(true);
+            return drakkar.GetComponentInChildren<ShipFishnet>();
+        }
+
         [Theory]
         [InlineData(Heightmap.Biome.Swamp, 2300f, true)]
         [InlineData(Heightmap.Biome.Meadows, 2400f, false)]
@@ -71,6 +80,28 @@ namespace TortaVel.Tests
             Assert.Equal(2, Dropped("FishingBait", 2600f));
         }
 
+        [Fact]
+        public void A_trap_catching_up_keeps_the_bait_it_has_no_room_to_turn_into_fish()
+        {
+            GameObject trap = Place("FishnetTrap", 2650f);
+            ItemDrop.ItemData bait = Give("FishingBait", 3);
+            for (int i = 0; i < 3; i++)
+            {
+                AddBait(trap).UseItem(Me, bait);
+            }
+            Time.Play(2f);
+            foreach (string item in new[] { "Wood", "Stone", "Coal", "Resin", "Iron", "Bronze", "Tar", "Wisp" })
+            {
+                Basket(trap).AddItem(ObjectDB.instance.GetItemPrefab(item), 1);
+            }
+            Time.Play(400f);
+
+            Basket(trap).RemoveItem(Basket(trap).GetAllItems()[0], 1);
+            Time.Play(1f);
+            Assert.Equal(8, Basket(trap).NrOfItemsIncludingStacks());
+            Assert.StartsWith("FishnetTrap (2/20)", AddBait(trap).GetHoverText());
+        }
+
         [Theory]
         [InlineData(Ship.Speed.Stop, Heightmap.Biome.Ocean, 0.5f, 1, 0, 2700f)]
         [InlineData(Ship.Speed.Full, Heightmap.Biome.Meadows, 0.5f, 1, 0, 2800f)]
@@ -78,10 +109,8 @@ namespace TortaVel.Tests
         [InlineData(Ship.Speed.Full, Heightmap.Biome.Ocean, 0f, 2, 1, 3000f)]
         public void The_ship_fishnet_catches_slower_out_of_the_ocean_and_at_night(Ship.Speed speed, Heightmap.Biome biome, float timeOfDay, int baits, int fish, float x)
         {
-            Land(x, biome);
-            GameObject drakkar = Place("VikingShip", x);
-            Part<GameObject>(drakkar, "fishnet").SetActive(true);
-            ShipFishnet net = drakkar.GetComponentInChildren<ShipFishnet>();
+            ShipFishnet net = Net(x, biome);
+            GameObject drakkar = net.m_ship.gameObject;
             ItemDrop.ItemData bait = Give("FishingBait", baits);
             for (int i = 0; i < baits; i++)
             {
@@ -103,19 +132,56 @@ namespace TortaVel.Tests
         }
 
         [Fact]
+        public void The_ship_fishnet_works_only_while_sailing_and_counts_no_time_stopped()
+        {
+            ShipFishnet net = Net(3200f);
+            ItemDrop.ItemData bait = Give("FishingBait", 2);
+            net.UseItem(Me, bait);
+            net.UseItem(Me, bait);
+            Ship ship = net.m_ship;
+            ship.m_speed = Ship.Speed.Full;
+            Time.Play(2f);
+            Assert.True(net.m_enabled.activeSelf);
+            Assert.False(net.m_disabled.activeSelf);
+
+            ship.m_speed = Ship.Speed.Stop;
+            Time.Play(600f);
+            Assert.False(net.m_enabled.activeSelf);
+            ship.m_speed = Ship.Speed.Full;
+            Time.Play(2f);
+            net.Interact(Me, false, false);
+            Assert.Equal("Fishnet is empty", Shown);
+        }
+
+        [Fact]
+        public void The_ship_fishnet_holds_no_more_fish_than_its_maximum()
+        {
+            ShipFishnet net = Net(3300f);
+            net.m_ship.m_speed = Ship.Speed.Full;
+            ItemDrop.ItemData bait = Give("FishingBait", net.m_maxFish + 2);
+            for (int i = 0; i < net.m_maxFish; i++)
+            {
+                net.UseItem(Me, bait);
+            }
+            Time.Play(net.m_maxFish * 60f + 5f);
+            net.UseItem(Me, bait);
+            net.UseItem(Me, bait);
+            Time.Play(125f);
+
+            Assert.Contains($" x {net.m_maxFish} )", net.GetHoverText());
+        }
+
+        [Fact]
         public void The_ship_fishnet_refuses_a_wrong_item_and_waits_for_a_busy_chest()
         {
-            Land(3100f, Heightmap.Biome.Ocean);
-            GameObject drakkar = Place("VikingShip", 3100f);
-            Part<GameObject>(drakkar, "fishnet").SetActive(true);
-            ShipFishnet net = drakkar.GetComponentInChildren<ShipFishnet>();
+            ShipFishnet net = Net(3100f);
             Assert.False(net.UseItem(Me, Give("FineWood")));
             Assert.Equal("$msg_wrongitem", Shown);
 
             net.UseItem(Me, Give("FishingBait"));
-            drakkar.GetComponent<Ship>().m_speed = Ship.Speed.Full;
+            net.m_ship.m_speed = Ship.Speed.Full;
             Time.Play(65f);
-            Container chest = drakkar.transform.Find("piece_chest").GetComponent<Container>();
+            Container chest = net.m_ship.transform.Find("piece_chest").GetComponent<Container>();
             chest.SetInUse(true);
             Assert.False(net.Interact(Me, false, false));
             Assert.Equal(0, chest.GetInventory().NrOfItemsIncludingStacks());

@@ -67,7 +67,7 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 		if (fish == m_maxFish)
 			return Localization.instance.Localize(
 				$"{m_name} ( {m_fishes[0].m_itemData.m_shared.m_name} x {fish} )\n[<color=yellow><b>$KEY_Use</b></color>] {m_extractText}");
-		if (fish <= m_maxFish && fuel <= m_maxBait)
+		if (fish > 0 && fuel < m_maxBait)
 			return Localization.instance.Localize(
 				$"{m_name} ( {m_fishes[0].m_itemData.m_shared.m_name} x {fish} )\n[<color=yellow><b>$KEY_Use</b></color>] " +
 				m_extractText + "\n[<color=yellow><b>1-8</b></color>] " + m_useItemText);
@@ -175,10 +175,10 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 			return;
 		SetState();
 		SetNetState();
+		double deltaTime = GetDeltaTime();
 		if (m_ship.m_speed == Ship.Speed.Stop)
 			return;
 		var timer = timeModifer();
-		double deltaTime = GetDeltaTime();
 		float num = GetAccumulator() + (float)deltaTime;
 		if (num > 3600.0)
 			num = 3600f;
@@ -187,7 +187,7 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 		while (num >= 1.0) {
 			num -= 1f;
 			float fuel = GetFuel();
-			if (m_maxBait != 0 && fuel <= 0.0 || m_secPerUnit - timer <= 0.0)
+			if (m_maxBait != 0 && fuel <= 0.0 || m_secPerUnit - timer <= 0.0 || GetFishLevel() >= m_maxFish)
 				continue;
 			float num5 = 1f * num3;
 			if (m_maxBait > 0) {
@@ -275,6 +275,8 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 	private void SetState() {
 		if (GetFuel() > 0f) {
 			m_fueled.SetActive(true);
+			m_enabled.SetActive(true);
+			m_disabled.SetActive(false);
 		} else {
 			m_enabled.SetActive(false);
 			m_disabled.SetActive(true);
