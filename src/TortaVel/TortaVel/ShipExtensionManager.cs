@@ -164,8 +164,8 @@ namespace TortaVel
             {
                 if (this.getBoolZDOvalue(ShipExtension.ShipExtensionType.Health.ToString()))
                 {
-                    this.ExtendShip(ShipExtension.ShipExtensionType.Health.ToString());
                     shieldComfort = 1;
+                    this.ExtendShip(ShipExtension.ShipExtensionType.Health.ToString());
                     shieldUpgrade = true;
                 }
             }
@@ -181,8 +181,8 @@ namespace TortaVel
             {
                 if (this.getBoolZDOvalue(ShipExtension.ShipExtensionType.Light.ToString()))
                 {
-                    this.ExtendShip(ShipExtension.ShipExtensionType.Light.ToString());
                     lightComfort = 1;
+                    this.ExtendShip(ShipExtension.ShipExtensionType.Light.ToString());
                     lightUpgrade = true;
                 }
             }
@@ -214,8 +214,8 @@ namespace TortaVel
             {
                 if (this.getBoolZDOvalue(ShipExtension.ShipExtensionType.Shelter.ToString()))
                 {
-                    this.ExtendShip(ShipExtension.ShipExtensionType.Shelter.ToString());
                     tentComfort = 1;
+                    this.ExtendShip(ShipExtension.ShipExtensionType.Shelter.ToString());
                     tentUpgrade = true;
                 }
             }
@@ -537,11 +537,11 @@ namespace TortaVel
                 case ShipExtension.ShipType.Drakkar:
                 case ShipExtension.ShipType.Knarr:
                     setFishnet();
-                    break;
+                    return true;
                 case ShipExtension.ShipType.Raft:
                     break;
                 case ShipExtension.ShipType.Holk:
-                    return true;
+                    break;
             }
             return false;
         }
@@ -1073,6 +1073,10 @@ namespace TortaVel
             if (this.getBoolZDOvalue(ShipExtension.ShipExtensionType.Ropes.ToString()))
             {
                 this.validateDrop(ShipExtension.ShipExtensionType.Ropes);
+            }
+            if (this.getBoolZDOvalue(ShipExtension.ShipExtensionType.Fishnet.ToString()))
+            {
+                this.validateDrop(ShipExtension.ShipExtensionType.Fishnet);
             }
         }
 
