@@ -38,13 +38,14 @@ namespace TortaVel
 
             m_currrentStatus = IsEnabled();
             SetEnabled(m_currrentStatus);
+            InvokeRepeating("UpdateStatus", 1f, 1f);
         }
 
         private void UpdateStatus()
         {
             if(m_currrentStatus != IsEnabled())
             {
-                ToggleAnchor(0);
+                SetEnabled(IsEnabled());
                 m_currrentStatus = IsEnabled();
             }
         }
@@ -85,6 +86,7 @@ namespace TortaVel
         private void SetEnabled(bool enabled)
         {
             m_nview.GetZDO().Set("enabledAnchor", enabled);
+            m_currrentStatus = enabled;
             if (enabled)
                 m_activateEffect.Create(this.transform.position, this.transform.rotation);
             else
@@ -115,14 +117,15 @@ namespace TortaVel
                 return false;
             if (!PrivateArea.CheckAccess(this.transform.position))
                 return true;
+            bool dropped = !IsEnabled();
             ToggleAnchor(character.GetComponent<Player>().GetPlayerID());
             if (turnOffMessage != "" && turnOnMessage != "")
             {
-                character.Message(MessageHud.MessageType.Center, IsEnabled() ? turnOnMessage : turnOffMessage);
+                character.Message(MessageHud.MessageType.Center, dropped ? turnOnMessage : turnOffMessage);
             }
             else
             {
-                character.Message(MessageHud.MessageType.Center, m_name + " was " + (IsEnabled() ? "dropped" : "picked up"));
+                character.Message(MessageHud.MessageType.Center, m_name + " was " + (dropped ? "dropped" : "picked up"));
             }
             
             return true;
