@@ -474,10 +474,8 @@ namespace TortaVel
 
             var resourceName = execAssembly.GetManifestResourceNames()
                 .Single(str => str.EndsWith(filename));
-            using (var stream = execAssembly.GetManifestResourceStream(resourceName))
-            {
-                return AssetBundle.LoadFromStream(stream);
-            }
+            var stream = execAssembly.GetManifestResourceStream(resourceName);
+            return AssetBundle.LoadFromStream(stream);
         }
 
 
