@@ -52,13 +52,11 @@ namespace TortaVel
         {
             if (!m_nview.IsOwner())
                 return;
-            bool open = !IsOpen();
-            m_nview.GetZDO().Set("rampOpen", open);
-            (open ? m_openEffects : m_closeEffects).Create(transform.position, transform.rotation);
-            SetOpen(open);
+            m_nview.GetZDO().Set("rampOpen", !IsOpen());
+            UpdateState();
         }
 
-        // A client that doesn't own the ship follows the state that reaches it in the ZDO
+        // Shows the state kept in the ZDO: the owner at once, the other clients as it reaches them
         private void UpdateState()
         {
             bool open = IsOpen();
