@@ -39,8 +39,8 @@ namespace TortaVel
 
         public static GameObject shipyard;
         public static GameObject scribeTable;
-        public static GameObject dvergercarve;
-        public static GameObject karr;
+        public static GameObject holk;
+        public static GameObject knarr;
         public static GameObject projectileAnchor;
 
         public static List<Texture> texturesKarve = new List<Texture>();
@@ -256,9 +256,9 @@ namespace TortaVel
                 setupRavenGuide(Launch.shipyard, __instance.m_prefabs);
                 setupRavenGuide(Launch.scribeTable, __instance.m_prefabs);
 
-                foreach (GameObject tk in Launch.scrolls)
+                foreach (GameObject scroll in Launch.scrolls)
                 {
-                    __instance.m_prefabs.Add(tk);
+                    __instance.m_prefabs.Add(scroll);
                 }
 
                 foreach (GameObject item in Launch.items)
@@ -278,8 +278,8 @@ namespace TortaVel
                     Launch.listKnarr = shipExtensionFactory.listKnarr;
                     Launch.listDrakkar = shipExtensionFactory.listDrakkar;
                     Launch.listHolk = shipExtensionFactory.listHolk;
-                    Launch.objectRecipes.createHolkRecipe(Launch.dvergercarve);
-                    Launch.objectRecipes.createKnarrRecipe(Launch.karr);
+                    Launch.objectRecipes.createHolkRecipe(Launch.holk);
+                    Launch.objectRecipes.createKnarrRecipe(Launch.knarr);
                     Launch.objectRecipes.createShipyardRecipe(Launch.shipyard);
                     Launch.objectRecipes.createScribeTableRecipe(Launch.scribeTable);
 
@@ -293,20 +293,20 @@ namespace TortaVel
                     GameObject drakkar = __instance.m_prefabs.Find(x => x.name == "VikingShip");
                     Launch.objectRecipes.createKarveRecipe(karve);
                     Launch.objectRecipes.createDrakkarRecipe(drakkar);
-                    GameObject holkInBuildPieces = buildPieces.m_pieces.Find(x => x.name == Launch.dvergercarve.name);
+                    GameObject holkInBuildPieces = buildPieces.m_pieces.Find(x => x.name == Launch.holk.name);
                     if (holkInBuildPieces == null)
                     {
-                        buildPieces.m_pieces.Add(Launch.dvergercarve);
+                        buildPieces.m_pieces.Add(Launch.holk);
                     }
-                    GameObject knarInBuildPieces = buildPieces.m_pieces.Find(x => x.name == Launch.karr.name);
+                    GameObject knarInBuildPieces = buildPieces.m_pieces.Find(x => x.name == Launch.knarr.name);
                     if (knarInBuildPieces == null)
                     {
-                        buildPieces.m_pieces.Add(Launch.karr);
+                        buildPieces.m_pieces.Add(Launch.knarr);
                     }
                     objectRecipes.editBuildPieceRecipes(Launch.pieces);
-                    foreach (GameObject box in Launch.pieces)
+                    foreach (GameObject piece in Launch.pieces)
                     {
-                        buildPieces.m_pieces.Add(box);
+                        buildPieces.m_pieces.Add(piece);
                     }
 
                     if (raft != null)
@@ -331,17 +331,17 @@ namespace TortaVel
                         Debug.LogWarning("[SHIP] NO KARVE TO EDIT");
                     }
 
-                    if (Launch.karr != null)
+                    if (Launch.knarr != null)
                     {
-                        Launch.shipProcessor.addKnarrExtensions(Launch.knarrExtension, Launch.karr, __instance);
+                        Launch.shipProcessor.addKnarrExtensions(Launch.knarrExtension, Launch.knarr, __instance);
                     }
                     else
                     {
                         Debug.LogWarning("[SHIP] NO KNARR TO EDIT");
                     }
-                    if (Launch.dvergercarve != null)
+                    if (Launch.holk != null)
                     {
-                        Launch.shipProcessor.addHolkExtensions(Launch.holkExtensions, Launch.dvergercarve, __instance);
+                        Launch.shipProcessor.addHolkExtensions(Launch.holkExtensions, Launch.holk, __instance);
                     }
                     else
                     {
@@ -363,19 +363,19 @@ namespace TortaVel
                     wasLoaded = true;
                 }
 
-                foreach (GameObject box in Launch.pieces)
+                foreach (GameObject piece in Launch.pieces)
                 {
-                    __instance.m_prefabs.Add(box);
+                    __instance.m_prefabs.Add(piece);
                 }
 
                 __instance.m_prefabs.Add(Launch.projectileAnchor);
                 __instance.m_prefabs.Add(Launch.shipyard);
                 __instance.m_prefabs.Add(Launch.scribeTable);
-                Launch.dvergercarve.transform.Find("piece_chest").GetComponent<Container>().m_destroyedLootPrefab = __instance.m_prefabs.Find(x => x.name == "CargoCrate");
-                __instance.m_prefabs.Add(Launch.dvergercarve);
+                Launch.holk.transform.Find("piece_chest").GetComponent<Container>().m_destroyedLootPrefab = __instance.m_prefabs.Find(x => x.name == "CargoCrate");
+                __instance.m_prefabs.Add(Launch.holk);
 
-                Launch.karr.transform.Find("piece_chest").GetComponent<Container>().m_destroyedLootPrefab = __instance.m_prefabs.Find(x => x.name == "CargoCrate");
-                __instance.m_prefabs.Add(Launch.karr);
+                Launch.knarr.transform.Find("piece_chest").GetComponent<Container>().m_destroyedLootPrefab = __instance.m_prefabs.Find(x => x.name == "CargoCrate");
+                __instance.m_prefabs.Add(Launch.knarr);
 
             }
         }
@@ -398,8 +398,7 @@ namespace TortaVel
                     AddNewPrefab(item);
                 }
 
-                List<Recipe> recepies = Launch.recipeBuilder.createRecipes(ObjectDB.instance.m_items, Launch.scrolls, Launch.scribeTable, Launch.items);
-                Launch.recipes.AddRange(recepies);
+                Launch.recipes.AddRange(Launch.recipeBuilder.createRecipes(ObjectDB.instance.m_items, Launch.scrolls, Launch.scribeTable, Launch.items));
 
                 foreach (Recipe recipe in Launch.recipes)
                 {
@@ -481,19 +480,19 @@ namespace TortaVel
 
         private static void LoadPrefabs()
         {
-            dvergercarve = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/Holk.prefab");
-            karr = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/KnarrBal.prefab");
-            karr.name = "Knarr";
-            setupGateDoor(dvergercarve);
+            holk = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/Holk.prefab");
+            knarr = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/KnarrBal.prefab");
+            knarr.name = "Knarr";
+            setupGateDoor(holk);
 
-            shaderReplacment.ReplaceShadersInObject(dvergercarve);
-            shaderReplacment.ReplaceShadersInObject(karr);
+            shaderReplacment.ReplaceShadersInObject(holk);
+            shaderReplacment.ReplaceShadersInObject(knarr);
 
             raftExtension = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/RaftExtension/RaftExtension.prefab");
             projectileAnchor = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/projectile_anchor.prefab");
             karveExtension = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/KarveExtensions/karveExtension.prefab");
-            knarrExtension = karr.transform.Find("knarrExtension").gameObject;
-            holkExtensions = dvergercarve.transform.Find("DvergerExtension").gameObject;
+            knarrExtension = knarr.transform.Find("knarrExtension").gameObject;
+            holkExtensions = holk.transform.Find("DvergerExtension").gameObject;
             shaderReplacment.ReplaceShadersInObject(knarrExtension);
             shipyard = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/pieces/ShipyardStation.prefab");
             drakkarExtensions = assetBundle.LoadAsset<GameObject>("Assets/TortaVel/prefabs/DrakkarExtensions/DrakkarExtensions.prefab");
@@ -507,13 +506,13 @@ namespace TortaVel
 
             foreach (string sailName in sailNames)
             {
-                Texture piece = assetBundle.LoadAsset<Texture>("Assets/TortaVel/sails/" + sailName + ".png");
-                if (piece == null)
+                Texture sail = assetBundle.LoadAsset<Texture>("Assets/TortaVel/sails/" + sailName + ".png");
+                if (sail == null)
                 {
                     Debug.LogWarning("Sail not found: " + sailName);
                     continue;
                 }
-                texturesDrakkar.Add(piece);
+                texturesDrakkar.Add(sail);
             }
 
             foreach (string pieceName in piecesNames)
@@ -559,7 +558,7 @@ namespace TortaVel
             GameObject gate = gameObject.transform.Find("DvergerExtension/ramp_door").gameObject;
             if (gate == null)
             {
-                Debug.LogWarning("Cant find ramp !");;
+                Debug.LogWarning("Cant find ramp !");
             }
             else
             {
@@ -757,7 +756,6 @@ namespace TortaVel
                 }
                 if (__instance.lights == null)
                 {
-                    GameObject lampe = extensions.transform.Find("lamps").gameObject;
                     __instance.lights = extensions.transform.Find("lamps").gameObject;
                 }
                 if (__instance.bag == null)
@@ -805,7 +803,7 @@ namespace TortaVel
         [HarmonyPatch(typeof(Ship), "OnTriggerExit")]
         public static void Ship_EnterExit(Collider collider, Ship __instance, List<Player> ___m_players)
         {
-            if (!(bool)collider.GetComponent<Player>()) return;
+            if (!collider.GetComponent<Player>()) return;
             __instance.m_backwardForce = CalculateForce(___m_players.Count);
         }
 
@@ -844,9 +842,9 @@ namespace TortaVel
             }
             else
             {
-                float num1 = 0.55f;
-                float num2 = Mathf.Clamp(0.875f, 1E-05f, 0.99999f);
-                return num1 * (float)((1.0 - (double)Mathf.Pow(num2, (float)playerCount)) / (1.0 - (double)num2));
+                float firstForce = 0.55f;
+                float ratio = Mathf.Clamp(0.875f, 1E-05f, 0.99999f);
+                return firstForce * (float)((1.0 - Mathf.Pow(ratio, playerCount)) / (1.0 - ratio));
             }
         }
 

@@ -17,10 +17,10 @@ namespace TortaVel.Tests
             Assert.Equal(Launch.scrollNames.Length, Launch.scrolls.Count(p => p != null));
             Assert.Equal(Launch.itemNames.Length, Launch.items.Count(p => p != null));
             Assert.Equal(Launch.sailNames.Length, Launch.texturesDrakkar.Count);
-            Renderer sail = Launch.dvergercarve.transform.Find("ship/Sail/sail_full").GetComponent<Renderer>();
+            Renderer sail = Launch.holk.transform.Find("ship/Sail/sail_full").GetComponent<Renderer>();
             Assert.Same(Shader.Find("Custom/Piece"), sail.sharedMaterial.shader);
             Assert.Null(Launch.pieces.Find(p => p.name == "FishnetTrap").GetComponent<Smelter>());
-            Assert.NotNull(Launch.dvergercarve.transform.Find("DvergerExtension/ramp_door").GetComponent<ShipRamp>());
+            Assert.NotNull(Launch.holk.transform.Find("DvergerExtension/ramp_door").GetComponent<ShipRamp>());
             Assert.Contains(Harmony.GetPatchInfo(AccessTools.Method(typeof(ZNetScene), "Awake")).Prefixes, p => p.owner == Launch.PluginGUID);
         }
 
@@ -51,7 +51,7 @@ namespace TortaVel.Tests
             Piece log = Launch.pieces.Find(p => p.name == "tar_wood_wall_log4").GetComponent<Piece>();
             Assert.Equal("piece_workbench", log.m_craftingStation.name);
             Assert.Equal(new[] { ("CoalPaste", 2), ("RoundLog", 4) }, log.m_resources.Select(r => (r.m_resItem.name, r.m_amount)));
-            Assert.Equal("forge", Launch.dvergercarve.GetComponent<Piece>().m_craftingStation.name);
+            Assert.Equal("forge", Launch.holk.GetComponent<Piece>().m_craftingStation.name);
 
             GameObject karve = ZNetScene.instance.GetPrefab("Karve");
             GameObject drakkar = ZNetScene.instance.GetPrefab("VikingShip");
