@@ -62,7 +62,7 @@ namespace TortaVel
 
         public List<Texture> textures = new List<Texture>();
         //heads
-        public string currentHeadName = ("skull_head");
+        public string currentHeadName = "skull_head";
         // update variables
         float baseHealth = 0f;
 
@@ -252,11 +252,11 @@ namespace TortaVel
                 }
             }
             // Setting up the sail pattern
-            int head = this.getIntZDOvalue(ShipExtension.ShipExtensionType.PaintOne.ToString());
-            m_nview.InvokeRPC(ZNetView.Everybody, "ShipyardSetExtensionDecor", ShipExtension.ShipExtensionType.PaintOne.ToString(), head);
+            int paint = this.getIntZDOvalue(ShipExtension.ShipExtensionType.PaintOne.ToString());
+            m_nview.InvokeRPC(ZNetView.Everybody, "ShipyardSetExtensionDecor", ShipExtension.ShipExtensionType.PaintOne.ToString(), paint);
             // Setting up the head model
-            int headOne = this.getIntZDOvalue(ShipExtension.ShipExtensionType.Head.ToString());
-            m_nview.InvokeRPC(ZNetView.Everybody, "ShipyardSetExtensionDecor", ShipExtension.ShipExtensionType.Head.ToString(), headOne);
+            int head = this.getIntZDOvalue(ShipExtension.ShipExtensionType.Head.ToString());
+            m_nview.InvokeRPC(ZNetView.Everybody, "ShipyardSetExtensionDecor", ShipExtension.ShipExtensionType.Head.ToString(), head);
         }
 
         //RPC_ShipyardSetExtension
@@ -666,14 +666,14 @@ namespace TortaVel
             this.ram.SetActive(true);
             this.ramHealth = 100;
             this.calculateHealth();
-            VehicleMovementDamagementDamage dm = base.gameObject.GetComponent<VehicleMovementDamagementDamage>();
-            if (dm == null)
+            VehicleMovementDamage ramDamage = base.gameObject.GetComponent<VehicleMovementDamage>();
+            if (ramDamage == null)
             {
-                dm = base.gameObject.AddComponent<VehicleMovementDamagementDamage>();
+                ramDamage = base.gameObject.AddComponent<VehicleMovementDamage>();
             }
-            dm.m_runDamageObject = this.ram.transform.Find("HitControler").gameObject;
-            dm.m_speedTreshold = 5f;
-            dm.setup();
+            ramDamage.m_runDamageObject = this.ram.transform.Find("HitControler").gameObject;
+            ramDamage.m_speedTreshold = 5f;
+            ramDamage.setup();
         }
 
         //Aux
@@ -716,8 +716,8 @@ namespace TortaVel
         // Calculating the health
         private void calculateHealth()
         {
-            m_wearNtear.m_health = this.baseHealth + (float)this.shieldHealth + (float)this.tentHealth + (float)this.ramHealth + (float)this.supplyHealth + (float)this.supply2Health + (float)this.armorHealth;
-            base.GetComponent<Rigidbody>().mass = this.baseMass + (float)((this.shieldHealth + this.tentHealth + this.ramHealth + this.supplyHealth + this.supply2Health) / 2);
+            m_wearNtear.m_health = this.baseHealth + this.shieldHealth + this.tentHealth + this.ramHealth + this.supplyHealth + this.supply2Health + this.armorHealth;
+            base.GetComponent<Rigidbody>().mass = this.baseMass + (this.shieldHealth + this.tentHealth + this.ramHealth + this.supplyHealth + this.supply2Health) / 2;
         }
 
         //blunt
@@ -800,8 +800,7 @@ namespace TortaVel
         {
             GameObject shieldsHolder = customize.transform.Find("storage").gameObject;
             shieldsHolder.SetActive(true);
-            Transform[] trs = shieldsHolder.GetComponentsInChildren<Transform>(true);
-            foreach (Transform trans in trs)
+            foreach (Transform trans in shieldsHolder.GetComponentsInChildren<Transform>(true))
             {
                 if (trans.gameObject.name.Contains("Shield"))
                 {
@@ -842,15 +841,15 @@ namespace TortaVel
         //set raft anchor
         private void setRaftAnchor()
         {
-            Rigidbody[] array = this.anchor.GetComponentsInChildren<Rigidbody>();
-            for (int i = 0; i < array.Length; i = i + 1)
+            Rigidbody[] bodies = this.anchor.GetComponentsInChildren<Rigidbody>();
+            for (int i = 0; i < bodies.Length; i++)
             {
-                array[i].isKinematic = true;
+                bodies[i].isKinematic = true;
             }
-            MeshCollider[] array2 = this.anchor.GetComponentsInChildren<MeshCollider>();
-            for (int i = 0; i < array2.Length; i = i + 1)
+            MeshCollider[] colliders = this.anchor.GetComponentsInChildren<MeshCollider>();
+            for (int i = 0; i < colliders.Length; i++)
             {
-                array2[i].convex = true;
+                colliders[i].convex = true;
             }
             this.anchor.SetActive(true);
         }
@@ -888,30 +887,30 @@ namespace TortaVel
         //set vikingCargo        
         public void setVikingCargo(int size = 1)
         {
-            string text = null;
+            string partName = null;
             if (size == 1)
             {
-                text = "barrell";
+                partName = "barrell";
                 resistanceBlunt();
                 supplyHealth = 100;
             }
             if (size == 2)
             {
-                text = "default";
+                partName = "default";
                 resistanceSlash();
                 supply2Health = 100;
             }
-            if (text != null)
+            if (partName != null)
             {
-                GameObject storageO = this.customize.transform.Find("storage").gameObject;
-                storageO.SetActive(true);
-                Transform[] array = storageO.GetComponentsInChildren<Transform>(true);
-                for (int i = 0; i < array.Length; i = i + 1)
+                GameObject storage = this.customize.transform.Find("storage").gameObject;
+                storage.SetActive(true);
+                Transform[] parts = storage.GetComponentsInChildren<Transform>(true);
+                for (int i = 0; i < parts.Length; i++)
                 {
-                    Transform transform = array[i];
-                    if (transform.gameObject.name.Contains(text) || transform.parent.name.Contains(text))
+                    Transform part = parts[i];
+                    if (part.gameObject.name.Contains(partName) || part.parent.name.Contains(partName))
                     {
-                        transform.gameObject.SetActive(true);
+                        part.gameObject.SetActive(true);
                     }
                 }
                 addComfort();
@@ -934,25 +933,25 @@ namespace TortaVel
         private void setVikingHead(int decorType)
         {
             this.currentActiveHead(decorType);
-            string[] array = new string[]
+            string[] headNames = new string[]
             {
                 "skull_head",
                 "carnyx_head",
                 "dragon_head",
                 "oseberg_head"
             };
-            Transform viz = this.transform.Find("ship").Find("visual");
-            Transform newHull = viz.Find("hull_new");
-            Transform wornHull = viz.Find("hull_worn");
-            Transform brokenHull = viz.Find("hull_broken");
-            for (int i = 0; i < array.Length; i = i + 1)
+            Transform visual = this.transform.Find("ship").Find("visual");
+            Transform newHull = visual.Find("hull_new");
+            Transform wornHull = visual.Find("hull_worn");
+            Transform brokenHull = visual.Find("hull_broken");
+            for (int i = 0; i < headNames.Length; i++)
             {
-                string text = array[i];
-                if (text == currentHeadName) {
-                    this.setHeadVisibility(true, text, newHull, wornHull, brokenHull);
+                string headName = headNames[i];
+                if (headName == currentHeadName) {
+                    this.setHeadVisibility(true, headName, newHull, wornHull, brokenHull);
                 }
                 else { 
-                    this.setHeadVisibility(false, text, newHull, wornHull, brokenHull);
+                    this.setHeadVisibility(false, headName, newHull, wornHull, brokenHull);
                 }
                 
             }

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace TortaVel
 {
     // The ram hits only while the ship moves fast enough
-    public class VehicleMovementDamagementDamage : MonoBehaviour
+    public class VehicleMovementDamage : MonoBehaviour
     {
         public GameObject m_runDamageObject;
         public float m_speedTreshold = 5f;
