@@ -43,13 +43,13 @@ public class FishnetTrap : MonoBehaviour
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null || m_nview.GetZDO() == null)
             return;
-        if ((bool)m_addOreSwitch)
+        if (m_addOreSwitch)
         {
             m_addOreSwitch.m_onUse += OnAddOre;
             m_addOreSwitch.m_onHover = OnHoverAddOre;
         }
 
-        if ((bool)m_emptyOreSwitch)
+        if (m_emptyOreSwitch)
         {
             m_emptyOreSwitch.m_onUse += OnEmpty;
             m_emptyOreSwitch.m_onHover += OnHoverEmptyOre;
@@ -63,9 +63,9 @@ public class FishnetTrap : MonoBehaviour
             return;
         }
 
-        WearNTear component = GetComponent<WearNTear>();
-        if ((bool)component)
-            component.m_onDestroyed += OnDestroyed;
+        WearNTear wearNTear = GetComponent<WearNTear>();
+        if (wearNTear)
+            wearNTear.m_onDestroyed += OnDestroyed;
         InvokeRepeating("UpdateFishnetTrap", 1f, 1f);
     }
 
@@ -147,7 +147,7 @@ public class FishnetTrap : MonoBehaviour
         user.GetInventory().RemoveItem(item, 1);
         m_nview.InvokeRPC("AddOre", item.m_dropPrefab.name);
         m_addedOreTime = Time.time;
-        if (m_addOreAnimationDuration > 0.0)
+        if (m_addOreAnimationDuration > 0f)
             SetAnimation(true);
         return true;
     }
@@ -216,8 +216,8 @@ public class FishnetTrap : MonoBehaviour
             return;
         for (int index = 0; index < queueSize; ++index)
         {
-            string str = m_nview.GetZDO().GetString("item" + (index + 1));
-            m_nview.GetZDO().Set("item" + index, str);
+            string next = m_nview.GetZDO().GetString("item" + (index + 1));
+            m_nview.GetZDO().Set("item" + index, next);
         }
 
         m_nview.GetZDO().Set(ZDOVars.s_queued, queueSize - 1);
@@ -241,10 +241,10 @@ public class FishnetTrap : MonoBehaviour
     private double GetDeltaTime()
     {
         var now = ZNet.instance.GetTime();
-        DateTime dateTime = new DateTime(m_nview.GetZDO().GetLong("StartTime",now.Ticks));
-        var num = (now - dateTime).TotalSeconds;
+        DateTime dateTime = new DateTime(m_nview.GetZDO().GetLong(ZDOVars.s_startTime,now.Ticks));
+        var seconds = (now - dateTime).TotalSeconds;
         m_nview.GetZDO().Set(ZDOVars.s_startTime, now.Ticks);
-        return num;
+        return seconds;
     }
 
     private float GetAccumulator()
@@ -271,26 +271,24 @@ public class FishnetTrap : MonoBehaviour
             return;
         }
         
-        double num1 = GetDeltaTime();
-        float f = GetAccumulator() + (float)num1;
-        if (f > 3600.0)
+        double deltaTime = GetDeltaTime();
+        float accumulator = GetAccumulator() + (float)deltaTime;
+        if (accumulator > 3600f)
         {
-            f = 3600f;
+            accumulator = 3600f;
         }
 
-        float num2 = 1f;
-        while (f >= 1.0 && m_container.m_inventory.HaveEmptySlot())
+        while (accumulator >= 1f && m_container.m_inventory.HaveEmptySlot())
         {
-            --f;
+            --accumulator;
             var queuedOre = GetQueuedOre();
-            if ((m_maxOre == 0 || queuedOre != "") && m_secPerProduct > 0.0)
+            if ((m_maxOre == 0 || queuedOre != "") && m_secPerProduct > 0f)
             {
-                float num3 = 1f * num2;
                 if (queuedOre != "")
                 {
-                    float num4 = GetBakeTimer() + num3;
-                    SetBakeTimer(num4);
-                    if (num4 >= m_secPerProduct)
+                    float bakeTimer = GetBakeTimer() + 1f;
+                    SetBakeTimer(bakeTimer);
+                    if (bakeTimer >= m_secPerProduct)
                     {
                         SetBakeTimer(0.0f);
                         RemoveOneOre();
@@ -299,7 +297,7 @@ public class FishnetTrap : MonoBehaviour
                 }
             }
         }
-        SetAccumulator(f);
+        SetAccumulator(accumulator);
     }
 
     
@@ -312,10 +310,10 @@ public class FishnetTrap : MonoBehaviour
     {
         if (!m_nview.IsValid())
             return;
-        int num = m_nview.GetZDO().GetInt(ZDOVars.s_spawnAmount);
-        if (num <= 0)
+        int amount = m_nview.GetZDO().GetInt(ZDOVars.s_spawnAmount);
+        if (amount <= 0)
             return;
-        Spawn(m_nview.GetZDO().GetString(ZDOVars.s_spawnOre), num);
+        Spawn(m_nview.GetZDO().GetString(ZDOVars.s_spawnOre), amount);
         m_nview.GetZDO().Set(ZDOVars.s_spawnOre, "");
         m_nview.GetZDO().Set(ZDOVars.s_spawnAmount, 0);
     }
@@ -331,10 +329,10 @@ public class FishnetTrap : MonoBehaviour
         if (itemConversion == null)
             return;
         m_produceEffects.Create(transform.position, transform.rotation);
-        ItemDrop component = UnityEngine.Object.Instantiate(itemConversion.m_to.gameObject, m_outputPoint.position, m_outputPoint.rotation)
+        ItemDrop itemDrop = UnityEngine.Object.Instantiate(itemConversion.m_to.gameObject, m_outputPoint.position, m_outputPoint.rotation)
             .GetComponent<ItemDrop>();
-        component.m_itemData.m_stack = stack;
-        ItemDrop.OnCreateNew(component);
+        itemDrop.m_itemData.m_stack = stack;
+        ItemDrop.OnCreateNew(itemDrop);
     }
 
     private void AddToContainer(string ore, int stack)
@@ -361,8 +359,8 @@ public class FishnetTrap : MonoBehaviour
     {
         if (!CheckBiome(itemConversion.m_biome))
         {
-            var randome = UnityEngine.Random.Range(0, 100);
-            if (randome <= 10)
+            var random = UnityEngine.Random.Range(0, 100);
+            if (random <= 10)
             {
                 var fishInBio = GetItemConversionByBiomes(GetBiome());
                 if (fishInBio != null)
@@ -388,8 +386,8 @@ public class FishnetTrap : MonoBehaviour
      
     }
 
-    private bool CheckBiome(Heightmap.Biome m_biome)
-        => (Heightmap.FindBiome(transform.position) & m_biome) != 0;
+    private bool CheckBiome(Heightmap.Biome biome)
+        => (Heightmap.FindBiome(transform.position) & biome) != 0;
 
     private Heightmap.Biome GetBiome()
         => Heightmap.FindBiome(transform.position);
@@ -405,11 +403,11 @@ public class FishnetTrap : MonoBehaviour
         return null;
     }
     
-    private ItemConversion GetItemConversionByBiomes(Heightmap.Biome m_biome)
+    private ItemConversion GetItemConversionByBiomes(Heightmap.Biome biome)
     {
         foreach (ItemConversion itemConversion in m_conversion)
         {
-            if (itemConversion.m_biome == m_biome)
+            if (itemConversion.m_biome == biome)
                 return itemConversion;
         }
 
@@ -461,19 +459,19 @@ public class FishnetTrap : MonoBehaviour
 
     private void UpdateState()
     {
-        bool flag = IsActive();
-        m_enabledObject.SetActive(flag);
-        if ((bool)m_disabledObject)
-            m_disabledObject.SetActive(!flag);
-        if ((bool)m_haveFuelObject)
-            m_haveFuelObject.SetActive(GetFuel() > 0.0);
-        if ((bool)m_haveOreObject)
+        bool active = IsActive();
+        m_enabledObject.SetActive(active);
+        if (m_disabledObject)
+            m_disabledObject.SetActive(!active);
+        if (m_haveFuelObject)
+            m_haveFuelObject.SetActive(GetFuel() > 0f);
+        if (m_haveOreObject)
             m_haveOreObject.SetActive(GetQueueSize() > 0);
-        if ((bool)m_noOreObject)
+        if (m_noOreObject)
             m_noOreObject.SetActive(GetQueueSize() == 0);
-        if (m_addOreAnimationDuration > 0.0 && Time.time - (double)m_addedOreTime < m_addOreAnimationDuration)
-            flag = true;
-        SetAnimation(flag);
+        if (m_addOreAnimationDuration > 0f && Time.time - m_addedOreTime < m_addOreAnimationDuration)
+            active = true;
+        SetAnimation(active);
         SetNetState();
     }
 

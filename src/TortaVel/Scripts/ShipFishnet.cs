@@ -134,7 +134,7 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 		if (level <= 0)
 			return;
 		m_spawnEffect.Create(m_spawnPoint.position, Quaternion.identity);
-		int level1 = level;
+		int left = level;
 		for (int i = 0; i < level; i++) {
 			ItemDrop fish = RollForFish();
 			if (!m_container.IsInUse() &&
@@ -142,14 +142,14 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 			     m_container.m_inventory.CanAddItem(fish.gameObject, 1))) {
 				var data = fish.m_itemData.Clone();
 				m_container.m_inventory.AddItem(data.m_dropPrefab, Game.instance.ScaleDrops(data, 1));
-				level1--;
+				left--;
 			} else {
-				SetFishLevel(level1);
+				SetFishLevel(left);
 				return;
 			}
 		}
 
-		SetFishLevel(level1);
+		SetFishLevel(left);
 	}
 
 	private ItemDrop RollForFish() {
@@ -178,37 +178,35 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 		double deltaTime = GetDeltaTime();
 		if (m_ship.m_speed == Ship.Speed.Stop)
 			return;
-		var timer = timeModifer();
-		float num = GetAccumulator() + (float)deltaTime;
-		if (num > 3600.0)
-			num = 3600f;
+		var modifier = timeModifer();
+		float accumulator = GetAccumulator() + (float)deltaTime;
+		if (accumulator > 3600f)
+			accumulator = 3600f;
 
-		float num3 = 1f;
-		while (num >= 1.0) {
-			num -= 1f;
+		while (accumulator >= 1f) {
+			accumulator -= 1f;
 			float fuel = GetFuel();
-			if (m_maxBait != 0 && fuel <= 0.0 || m_secPerUnit - timer <= 0.0 || GetFishLevel() >= m_maxFish)
+			if (m_maxBait != 0 && fuel <= 0f || m_secPerUnit - modifier <= 0f || GetFishLevel() >= m_maxFish)
 				continue;
-			float num5 = 1f * num3;
 			if (m_maxBait > 0) {
-				float num6 = m_secPerUnit / m_baitPerProduct;
-				float num7 = fuel - num5 / num6;
-				if (num7 < 0.0001f)
-					num7 = 0.0f;
+				float secPerBait = m_secPerUnit / m_baitPerProduct;
+				float fuelLeft = fuel - 1f / secPerBait;
+				if (fuelLeft < 0.0001f)
+					fuelLeft = 0.0f;
 
-				SetFuel(num7);
+				SetFuel(fuelLeft);
 			}
 
-			var num8 = GetBakeTimer() + num5;
-			SetBakeTimer(num8);
-			if (num8 >= m_secPerUnit - timer) {
+			var bakeTimer = GetBakeTimer() + 1f;
+			SetBakeTimer(bakeTimer);
+			if (bakeTimer >= m_secPerUnit - modifier) {
 				SetBakeTimer(0.0f);
 				IncreseLevel(1);
 			}
 		}
 
 
-		SetAccumulator(num);
+		SetAccumulator(accumulator);
 	}
 
 	private int timeModifer() {
@@ -332,14 +330,14 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 	private double GetDeltaTime() {
 		var time = ZNet.instance.GetTime();
 		DateTime dateTime =
-			new DateTime(m_nview.GetZDO().GetLong("StartTime", time.Ticks));
+			new DateTime(m_nview.GetZDO().GetLong(ZDOVars.s_startTime, time.Ticks));
 		var totalSeconds = (time - dateTime).TotalSeconds;
 		m_nview.GetZDO().Set(ZDOVars.s_startTime, time.Ticks);
 		return totalSeconds;
 	}
 
 	private bool IsActive() {
-		return m_nview.IsValid() && GetFuel() > 0.0 && m_ship.m_speed != 0;
+		return m_nview.IsValid() && GetFuel() > 0f && m_ship.m_speed != Ship.Speed.Stop;
 	}
 
 	private float GetBakeTimer() {
@@ -358,8 +356,8 @@ public class ShipFishnet : MonoBehaviour, Hoverable, Interactable {
 
 	private void DropAllItems() {
 		if (GetFuel() > 0.0) {
-			float num = m_nview.GetZDO() == null ? 0.0f : m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0.0f);
-			for (int index = 0; index < (int)num; ++index)
+			float fuel = m_nview.GetZDO() == null ? 0.0f : m_nview.GetZDO().GetFloat(ZDOVars.s_fuel, 0.0f);
+			for (int index = 0; index < (int)fuel; ++index)
 				ItemDrop.OnCreateNew(
 					Instantiate(m_fishbait.gameObject,
 						transform.position + Vector3.up + UnityEngine.Random.insideUnitSphere * 0.3f,
