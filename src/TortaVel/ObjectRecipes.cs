@@ -262,7 +262,7 @@ namespace TortaVel {
                 zNetItems.Find(x => x.name == "CargoCrate");
         }
 
-        private void setupFishtrapConversions(FishnetTrap FishnetTrap) {
+        private void setupFishtrapConversions(FishnetTrap fishtrap) {
             var conversions = new List<FishnetTrap.ItemConversion>();
             foreach (var bait in fishBaitNames) {
                 var conversion = singleConversion(bait);
@@ -272,7 +272,7 @@ namespace TortaVel {
             }
 
             Launch.fishConversions = conversions;
-            FishnetTrap.m_conversion = conversions;
+            fishtrap.m_conversion = conversions;
         }
 
         private FishnetTrap.ItemConversion singleConversion(string name) {
@@ -317,8 +317,8 @@ namespace TortaVel {
             return fishConversion;
         }
 
-        public void createDrakkarRecipe(GameObject shipyard) {
-            Piece piece = shipyard.GetComponent<Piece>();
+        public void createDrakkarRecipe(GameObject ship) {
+            Piece piece = ship.GetComponent<Piece>();
             List<Piece.Requirement> requirements = new List<Piece.Requirement>();
             requirements.Add(GetRequirement("FineWood", 35, 0, zNetItems));
             requirements.Add(GetRequirement("IronNails", 140, 0, zNetItems));
@@ -329,8 +329,8 @@ namespace TortaVel {
             piece.m_craftingStation = zNetItems.Find(x => x.name == "forge").GetComponent<CraftingStation>();
         }
 
-        public void createKarveRecipe(GameObject shipyard) {
-            Piece piece = shipyard.GetComponent<Piece>();
+        public void createKarveRecipe(GameObject ship) {
+            Piece piece = ship.GetComponent<Piece>();
             List<Piece.Requirement> requirements = new List<Piece.Requirement>();
             requirements.Add(GetRequirement("FineWood", 40, 0, zNetItems));
             requirements.Add(GetRequirement("BronzeNails", 100, 0, zNetItems));
@@ -341,8 +341,8 @@ namespace TortaVel {
             piece.m_craftingStation = zNetItems.Find(x => x.name == "piece_workbench").GetComponent<CraftingStation>();
         }
 
-        public void createKnarrRecipe(GameObject shipyard) {
-            Piece piece = shipyard.GetComponent<Piece>();
+        public void createKnarrRecipe(GameObject ship) {
+            Piece piece = ship.GetComponent<Piece>();
             List<Piece.Requirement> requirements = new List<Piece.Requirement>();
             requirements.Add(GetRequirement("FineWood", 40, 0, zNetItems));
             requirements.Add(GetRequirement("BronzeNails", 140, 0, zNetItems));
@@ -353,8 +353,8 @@ namespace TortaVel {
             piece.m_craftingStation = zNetItems.Find(x => x.name == "piece_workbench").GetComponent<CraftingStation>();
         }
 
-        public void createHolkRecipe(GameObject shipyard) {
-            Piece piece = shipyard.GetComponent<Piece>();
+        public void createHolkRecipe(GameObject ship) {
+            Piece piece = ship.GetComponent<Piece>();
             List<Piece.Requirement> requirements = new List<Piece.Requirement>();
             requirements.Add(GetRequirement("YggdrasilWood", 40, 0, zNetItems));
             requirements.Add(GetRequirement("BlackMetal", 20, 0, zNetItems));

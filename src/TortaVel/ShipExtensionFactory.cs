@@ -41,7 +41,7 @@ public class ShipExtensionFactory
         createShield("Holk");
         createHolkSupply();
         createAnchor("Holk");
-        shipSail9("Holk",10);
+        createSailPaints("Holk",10);
         createOars("Holk");
         createHolkTent();
         createArmor("Holk");
@@ -57,7 +57,7 @@ public class ShipExtensionFactory
         createKarveSupply();
         createAnchor("Karve");
         createArmor("Karve");
-        shipSail9("Karve",10);
+        createSailPaints("Karve",10);
         createOars("Karve");
     }
 
@@ -67,7 +67,7 @@ public class ShipExtensionFactory
         createShield("Knarr");
         createKnarrSupply();
         createAnchor("Knarr");
-        shipSail9("Knarr",10);
+        createSailPaints("Knarr",10);
         createOars("Knarr");
         createArmor("Knarr");
         createKnarrTent();
@@ -82,7 +82,7 @@ public class ShipExtensionFactory
         createAnchor("Drakkar");
         createDrakkarSupply2();
         createDrakkarTent();
-        shipSail9("Drakkar",10);
+        createSailPaints("Drakkar",10);
         createArmor("Drakkar");
         createDrakkarHeadStyle();
     }
@@ -296,10 +296,10 @@ public class ShipExtensionFactory
     
     private void createHolkPaintJob()
     {
-     shipSail9("Holk",10);
+     createSailPaints("Holk",10);
     }
 
-    private void shipSail9(string shipname,int number)
+    private void createSailPaints(string shipname,int number)
     {
 
         for (int i = 0; i < number; i++)
@@ -594,8 +594,7 @@ public class ShipExtensionFactory
         ext.shipType = shipType;
         ext.type = extensionType;
         ext.decorType = decorType;
-        List<ShipExtension.Requirement> list = requirements;
-        ext.m_requirements = list;
+        ext.m_requirements = requirements;
         return ext;
     }
 
