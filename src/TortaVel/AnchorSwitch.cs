@@ -68,10 +68,7 @@ namespace TortaVel
         }
         public void ToggleAnchor(long uid)
         {
-            m_nview.InvokeRPC(ZNetView.Everybody, "RPC_ToggleAnchor", new object[]
-            {
-                uid
-            });
+            m_nview.InvokeRPC(ZNetView.Everybody, "RPC_ToggleAnchor", uid);
         }
 
         private void RPC_ToggleAnchor(long uid)
@@ -91,13 +88,13 @@ namespace TortaVel
                 m_activateEffect.Create(this.transform.position, this.transform.rotation);
             else
                 m_deactivateEffect.Create(this.transform.position, this.transform.rotation);
-            if ((bool)m_disabled && (bool)m_enabled)
+            if (m_disabled && m_enabled)
             {
                 m_disabled.SetActive(!enabled);
                 m_enabled.SetActive(enabled);
                 if (enabled)
                 {
-                    m_nview.InvokeRPC("Stop", Array.Empty<System.Object>());
+                    m_nview.InvokeRPC("Stop");
                     rigidbody.constraints = RigidbodyConstraints.FreezeRotationY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ | RigidbodyConstraints.FreezePositionX |RigidbodyConstraints.FreezePositionZ;
                 }
                 else

@@ -69,7 +69,7 @@ namespace TortaVel
         private void SetOpen(bool open)
         {
             m_open = open;
-            if ((bool)m_openEnable)
+            if (m_openEnable)
             {
                 m_openEnable.SetActive(open);
             }
