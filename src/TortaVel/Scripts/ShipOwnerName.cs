@@ -37,10 +37,10 @@ public class ShipOwnerName : MonoBehaviour, Hoverable, Interactable, TextReceive
 
 	public string GetHoverText() {
 		if (GetOwner() == 0L) return Localization.instance.Localize("Unclaimed ship \n[<color=yellow><b>$KEY_Use</b></color>] $piece_bed_claim");
-		string str = GetText();
-		if (GetOwner() != 0L && (str == "" || str == null))
+		string text = GetText();
+		if (GetOwner() != 0L && (text == "" || text == null))
 			return Localization.instance.Localize(GetOwnerName() + "\n[<color=yellow><b>$KEY_Use</b></color>] Set Ship Name");
-		return !IsMine() ? "Restricted\n" + str + "\n[Owner] " + GetOwnerName() : Localization.instance.Localize(str + "\n[<color=yellow><b>$KEY_Use</b></color>] Change Name") + "\n[Owner] " + GetOwnerName();
+		return !IsMine() ? "Restricted\n" + text + "\n[Owner] " + GetOwnerName() : Localization.instance.Localize(text + "\n[<color=yellow><b>$KEY_Use</b></color>] Change Name") + "\n[Owner] " + GetOwnerName();
 	}
 
 	public string GetHoverName() => m_shipName;

@@ -7,8 +7,8 @@ using static TortaVel.Tests.World;
 
 namespace TortaVel.Tests
 {
-    // One test a job of the mod, through the plug-in and world as the game joins them.
-    public class JobTests : WorldTest
+    // One test for each thing the mod does, through the plug-in and world as the game joins them.
+    public class FeatureTests : WorldTest
     {
         [Fact]
         public void Start_loads_the_bundle_replaces_shaders_and_patches_the_game()
